@@ -6,7 +6,7 @@ using System.IO;
 using Xunit;
 
 // Each test runs on its own database made from schema.sql, named by GX_CONNECTION_DEFAULT as the jobs read it.
-public class JobsTests
+public class JobsTests : IDisposable
 {
    readonly string dir = Directory.CreateTempSubdirectory().FullName;
 
@@ -14,6 +14,12 @@ public class JobsTests
    {
       Environment.SetEnvironmentVariable("GX_CONNECTION_DEFAULT", "Data Source=" + Path.Combine(dir, "app.db"));
       Sql(File.ReadAllText("schema.sql"));
+   }
+
+   public void Dispose( )
+   {
+      SqliteConnection.ClearAllPools();
+      Directory.Delete(dir, true);
    }
 
    static object Sql(string sql)
