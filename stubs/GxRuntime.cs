@@ -33,18 +33,13 @@ namespace GeneXus.Application
       // The signed-in user's web session: the web server is not rebuilt, one session stands for it per process.
       static readonly GxWebSession session = new GxWebSession();
       internal string connectionString = Environment.GetEnvironmentVariable("GX_CONNECTION_DEFAULT");
-      string theme;
       GxDataStore dataStore;
 
       public short Gx_err { get; set; }
       public LocalUtil localUtil { get; } = new LocalUtil();
-      public void SetDefaultTheme(string theme) { this.theme = theme; }
+      public void SetDefaultTheme(string theme) { } // no pages are drawn here
       public string GetPhysicalPath() => Directory.GetCurrentDirectory();
-      public void SetSubmitInitialConfig(IGxContext caller)
-      {
-         connectionString = ((GxContext)caller).connectionString;
-         theme = ((GxContext)caller).theme;
-      }
+      public void SetSubmitInitialConfig(IGxContext caller) => connectionString = ((GxContext)caller).connectionString;
       public IGxDataStore GetDataStore(string name) => dataStore ??= new GxDataStore(this);
       public void CommitDataStores(string callerName) => dataStore?.Commit();
       public void RollbackDataStores(string callerName) => dataStore?.Rollback();
@@ -264,7 +259,7 @@ namespace GeneXus.Utils
    {
       // Date format 2 is day/month/year; empty or unreadable text gives the empty date-time.
       public DateTime CToT(string text, int dateFormat) =>
-         DateTime.TryParseExact(text.Trim(), new[] { "d/M/yyyy H:m:s", "d/M/yyyy H:m", "d/M/yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
+         DateTime.TryParseExact(text.Trim(), "d/M/yyyy H:m:s", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value) ? value : DateTime.MinValue;
    }
 
    public class SdtMessages_Message
