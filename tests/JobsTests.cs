@@ -3,6 +3,7 @@ using GeneXus.Programs;
 using Microsoft.Data.Sqlite;
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 // Each test runs on its own database made from schema.sql, named by GX_CONNECTION_DEFAULT as the jobs read it.
@@ -48,11 +49,18 @@ public class JobsTests : IDisposable
       Assert.False(Authorized("wpclientes"));
       session.Set("Context", "");
       Assert.False(Authorized("wpclientes"));
+      TextWriter error = Console.Error;
+      StringWriter log = new StringWriter();
+      Console.SetError(log);
+      Sql("DROP TABLE RolesTarea");
+      new isauthorized().executeSubmit("wpclientes", out bool authorized);
+      Assert.True(SpinWait.SpinUntil(() => log.ToString().Contains("no such table: RolesTarea"), 10000));
+      Console.SetError(error);
    }
 
    void Company(long empresaId)
    {
-      Sql($"INSERT INTO EmpresaParm VALUES ({empresaId}, 'MAILSDIRECTORY', '{Path.Combine(dir, "mails")}'), ({empresaId}, 'MAILSLEEDISCOCANT', '5'), ({empresaId}, 'MAILSBORRAR', '1')");
+      Sql($"INSERT INTO EmpresaParm VALUES ({empresaId}, 'MAILSDIRECTORY', '{Path.Combine(dir, "mails")}'), ({empresaId}, 'MAILSLEEDISCOCANT', '6'), ({empresaId}, 'MAILSBORRAR', '1')");
    }
 
    string Mail(string uniqueId, bool complete, params string[] xmlFiles)
@@ -84,12 +92,15 @@ public class JobsTests : IDisposable
       Mail("m4", true);
       Mail("m5", true, "e.xml");
       string m6 = Mail("m6", true, "f.xml");
+      File.Delete(Path.Combine(m6, "Subject.txt"));
+      File.CreateSymbolicLink(Path.Combine(m6, "Subject.txt"), Path.Combine(dir, "gone.txt"));
+      string m7 = Mail("m7", true, "g.xml");
       new prcleercorreos().execute(1);
       Assert.Equal("m5:0 m1:2 m2:1 m3:1", Sql("SELECT group_concat(MailMensajeUniqueId || ':' || (SELECT COUNT(*) FROM MailMensajeAdjuntos A WHERE A.MailMensajeId = M.MailMensajeId), ' ') FROM MailMensaje M"));
       Assert.Equal("ana@proveedor.com|Factura m1|<p>m1</p>|2024-03-25 14:05:00|E", Sql("SELECT MailMensajeFrom || '|' || MailMensajeSubject || '|' || MailMensajeBodyHTML || '|' || MailMensajeFechaHoraEnvio || '|' || MailMensajeEntradaSalida FROM MailMensaje WHERE MailMensajeUniqueId = 'm1'"));
       Assert.Equal("A " + Path.Combine(m1, "A.XML") + " B " + Path.Combine(m1, "b.xml"), Sql("SELECT group_concat(MailMensajeBodyAttachmentFileName || ' ' || MailMensajeBodyAttachmentFile, ' ') FROM MailMensajeAdjuntos WHERE MailMensajeId = 2"));
       Assert.False(Directory.Exists(m1) || Directory.Exists(m2));
-      Assert.True(Directory.Exists(m3) && Directory.Exists(m6));
+      Assert.True(Directory.Exists(m3) && Directory.Exists(m6) && Directory.Exists(m7));
    }
 
    [Fact]

@@ -57,7 +57,6 @@ namespace GeneXus.Programs {
          catch ( Exception e )
          {
             GXUtil.SaveToEventLog( "Design", e);
-            throw e ;
          }
       }
 
@@ -182,6 +181,12 @@ namespace GeneXus.Programs {
             new prcdebugfile(context ).execute(  AV77Pgmname,  "Encontro mail from") ;
             AV56DataFile = ((GxFile)(AV47oneDirectory.GetFiles("MailFrom.txt").Item(1)));
             new prccargararchivo(context ).execute(  AV56DataFile.GetAbsoluteName(), out  AV57datoString, out  AV58FEError, out  AV11error) ;
+            if ( AV11error )
+            {
+               new prcdebugfile(context ).execute(  AV77Pgmname,  AV58FEError) ;
+               AV63commit = false;
+               return;
+            }
          }
          else
          {
@@ -192,6 +197,12 @@ namespace GeneXus.Programs {
          {
             AV56DataFile = ((GxFile)(AV47oneDirectory.GetFiles("FechaHoraEnvio.txt").Item(1)));
             new prccargararchivo(context ).execute(  AV56DataFile.GetAbsoluteName(), out  AV57datoString, out  AV58FEError, out  AV11error) ;
+            if ( AV11error )
+            {
+               new prcdebugfile(context ).execute(  AV77Pgmname,  AV58FEError) ;
+               AV63commit = false;
+               return;
+            }
          }
          else
          {
@@ -203,6 +214,12 @@ namespace GeneXus.Programs {
          {
             AV56DataFile = ((GxFile)(AV47oneDirectory.GetFiles("Subject.txt").Item(1)));
             new prccargararchivo(context ).execute(  AV56DataFile.GetAbsoluteName(), out  AV57datoString, out  AV58FEError, out  AV11error) ;
+            if ( AV11error )
+            {
+               new prcdebugfile(context ).execute(  AV77Pgmname,  AV58FEError) ;
+               AV63commit = false;
+               return;
+            }
          }
          else
          {
@@ -213,6 +230,12 @@ namespace GeneXus.Programs {
          {
             AV56DataFile = ((GxFile)(AV47oneDirectory.GetFiles("BodyHtml.txt").Item(1)));
             new prccargararchivo(context ).execute(  AV56DataFile.GetAbsoluteName(), out  AV57datoString, out  AV58FEError, out  AV11error) ;
+            if ( AV11error )
+            {
+               new prcdebugfile(context ).execute(  AV77Pgmname,  AV58FEError) ;
+               AV63commit = false;
+               return;
+            }
          }
          else
          {
