@@ -225,7 +225,7 @@ namespace GeneXus.Programs {
          {
             AV57datoString = "";
          }
-         AV61MailMEnsajeSubject = AV57datoString;
+         AV61MailMensajeSubject = AV57datoString;
          if ( AV47oneDirectory.GetFiles("BodyHtml.txt").ItemCount > 0 )
          {
             AV56DataFile = ((GxFile)(AV47oneDirectory.GetFiles("BodyHtml.txt").Item(1)));
@@ -250,7 +250,7 @@ namespace GeneXus.Programs {
          AV36MailMensaje.gxTpr_Mailmensajefechahorarecepcion = AV66MailMensajeFechaHoraRecepcion;
          AV36MailMensaje.gxTpr_Mailmensajeentradasalida = "E";
          AV36MailMensaje.gxTpr_Mailmensajeprocesado = 0;
-         AV36MailMensaje.gxTpr_Mailmensajesubject = AV61MailMEnsajeSubject;
+         AV36MailMensaje.gxTpr_Mailmensajesubject = AV61MailMensajeSubject;
          AV36MailMensaje.gxTpr_Mailmensajebodyhtml = AV59MailMensajeBodyHTML;
          AV36MailMensaje.gxTpr_Mailmensajeuniqueid = AV27UID;
          AV18i = 0;
@@ -324,7 +324,7 @@ namespace GeneXus.Programs {
          AV58FEError = "";
          AV66MailMensajeFechaHoraRecepcion = (DateTime)(DateTime.MinValue);
          AV67MailMensajeFechaHoraEnvio = (DateTime)(DateTime.MinValue);
-         AV61MailMEnsajeSubject = "";
+         AV61MailMensajeSubject = "";
          AV59MailMensajeBodyHTML = "";
          AV36MailMensaje = new SdtMailMensaje(context);
          AV60mailMensajeTo = "";
@@ -376,7 +376,7 @@ namespace GeneXus.Programs {
       private string AV68directorySource ;
       private string A295MailMensajeUniqueId ;
       private string AV58FEError ;
-      private string AV61MailMEnsajeSubject ;
+      private string AV61MailMensajeSubject ;
       private string AV60mailMensajeTo ;
       private string AV19ArchivoAdjunto ;
       private IGxDataStore dsDefault ;
