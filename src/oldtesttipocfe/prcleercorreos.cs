@@ -163,12 +163,12 @@ namespace GeneXus.Programs {
                      {
                         AV62file = ((GxFile)AV79GXV3.Item(AV80GXV4));
                         AV62file.Delete();
-                        AV80GXV4 = (int)(AV80GXV4+1);
+                        AV80GXV4 = AV80GXV4+1;
                      }
                      AV47oneDirectory.Delete();
                   }
                }
-               AV76GXV2 = (int)(AV76GXV2+1);
+               AV76GXV2 = AV76GXV2+1;
             }
          }
          cleanup();
@@ -267,7 +267,7 @@ namespace GeneXus.Programs {
             AV24MailMensajeAdjunto.gxTpr_Mailmensajebodyattachmentfilename = StringUtil.StringReplace( StringUtil.Upper( AV53xmlFile.GetName()), ".XML", "");
             AV24MailMensajeAdjunto.gxTpr_Mailmensajebodyattachmentfiletype = "XML";
             AV36MailMensaje.gxTpr_Adjuntos.Add(AV24MailMensajeAdjunto, 0);
-            AV82GXV6 = (int)(AV82GXV6+1);
+            AV82GXV6 = AV82GXV6+1;
          }
          AV36MailMensaje.Save();
          new prcdebugfile(context ).execute(  AV77Pgmname,  "Se hace el save del mail") ;
@@ -322,8 +322,8 @@ namespace GeneXus.Programs {
          AV56DataFile = new GxFile(context.GetPhysicalPath());
          AV57datoString = "";
          AV58FEError = "";
-         AV66MailMensajeFechaHoraRecepcion = (DateTime)(DateTime.MinValue);
-         AV67MailMensajeFechaHoraEnvio = (DateTime)(DateTime.MinValue);
+         AV66MailMensajeFechaHoraRecepcion = DateTime.MinValue;
+         AV67MailMensajeFechaHoraEnvio = DateTime.MinValue;
          AV61MailMensajeSubject = "";
          AV59MailMensajeBodyHTML = "";
          AV36MailMensaje = new SdtMailMensaje(context);
