@@ -90,8 +90,6 @@ namespace GeneXus.Programs {
             A465TareaObjeto = P000U2_A465TareaObjeto[0] ;
             n465TareaObjeto = P000U2_n465TareaObjeto[0] ;
             A471RolId = P000U2_A471RolId[0] ;
-            A465TareaObjeto = P000U2_A465TareaObjeto[0] ;
-            n465TareaObjeto = P000U2_n465TareaObjeto[0] ;
             AV9Authorized = true ;
             pr_default.readNext(0);
          }
@@ -118,7 +116,6 @@ namespace GeneXus.Programs {
          AV10Context = new SdtContext(context);
          AV11Objeto = "";
          lV11Objeto = "";
-         scmdbuf = "";
          P000U2_A463TareaId = new short[1] ;
          P000U2_A465TareaObjeto = new string[] {""} ;
          P000U2_n465TareaObjeto = new bool[] {false} ;
@@ -136,7 +133,6 @@ namespace GeneXus.Programs {
 
       private short A463TareaId ;
       private short A471RolId ;
-      private string scmdbuf ;
       private bool AV9Authorized ;
       private bool n465TareaObjeto ;
       private string GxObject ;

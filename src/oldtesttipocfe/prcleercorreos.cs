@@ -260,7 +260,6 @@ namespace GeneXus.Programs {
          {
             AV53xmlFile = ((GxFile)AV81GXV5.Item(AV82GXV6));
             AV18i = (short)(AV18i+1);
-            AV19ArchivoAdjunto = AV53xmlFile.GetAbsoluteName();
             AV24MailMensajeAdjunto = new SdtMailMensaje_Adjuntos(context);
             AV24MailMensajeAdjunto.gxTpr_Mailmensajebodyattachmentid = AV18i;
             AV24MailMensajeAdjunto.gxTpr_Mailmensajebodyattachmentfile = AV53xmlFile.GetAbsoluteName();
@@ -301,7 +300,6 @@ namespace GeneXus.Programs {
 
       public override void initialize( )
       {
-         scmdbuf = "";
          P002A2_A1EmpresaId = new long[1] ;
          P002A2_A174EmpresaCorreo = new string[] {""} ;
          A174EmpresaCorreo = "";
@@ -330,7 +328,6 @@ namespace GeneXus.Programs {
          AV60mailMensajeTo = "";
          AV81GXV5 = new GxFileCollection();
          AV53xmlFile = new GxFile(context.GetPhysicalPath());
-         AV19ArchivoAdjunto = "";
          AV24MailMensajeAdjunto = new SdtMailMensaje_Adjuntos(context);
          pr_default = new DataStoreProvider(context, new prcleercorreos__default(),
             new Object[][] {
@@ -342,7 +339,6 @@ namespace GeneXus.Programs {
                }
             }
          );
-         AV77Pgmname = "prcLeerCorreos";
          AV77Pgmname = "prcLeerCorreos";
          context.Gx_err = 0;
       }
@@ -358,7 +354,6 @@ namespace GeneXus.Programs {
       private long AV29EmpresaID ;
       private long A1EmpresaId ;
       private long A282MailMensajeId ;
-      private string scmdbuf ;
       private string GXt_char1 ;
       private string AV27UID ;
       private string AV77Pgmname ;
@@ -378,7 +373,6 @@ namespace GeneXus.Programs {
       private string AV58FEError ;
       private string AV61MailMensajeSubject ;
       private string AV60mailMensajeTo ;
-      private string AV19ArchivoAdjunto ;
       private IGxDataStore dsDefault ;
       private IDataStoreProvider pr_default ;
       private long[] P002A2_A1EmpresaId ;
