@@ -32,7 +32,7 @@ namespace GeneXus.Programs {
          {
             A3EmpresaParmValor = P00022_A3EmpresaParmValor[0] ;
             AV10EmpresaParmValor = A3EmpresaParmValor ;
-            if (true) break;
+            break;
          }
          pr_default.close(0);
       }

@@ -69,7 +69,7 @@ namespace GeneXus.Programs {
             A1EmpresaId = P002A2_A1EmpresaId[0] ;
             A174EmpresaCorreo = P002A2_A174EmpresaCorreo[0] ;
             AV54mailMensajeFrom = A174EmpresaCorreo ;
-            if (true) break;
+            break;
          }
          pr_default.close(0);
          new prcgetempresaparm(context ).execute(  AV29EmpresaID,  "MAILSDIRECTORY", out  AV68directorySource) ;
@@ -95,7 +95,7 @@ namespace GeneXus.Programs {
                AV47oneDirectory = ((GxDirectory)AV75GXV1.Item(AV76GXV2));
                if ( AV71j == AV69mailsCant )
                {
-                  if (true) break;
+                  break;
                }
                else
                {
