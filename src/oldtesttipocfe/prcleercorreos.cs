@@ -73,11 +73,8 @@ namespace GeneXus.Programs {
          }
          pr_default.close(0);
          new prcgetempresaparm(context ).execute(  AV29EmpresaID,  "MAILSDIRECTORY", out  AV68directorySource) ;
-         AV45directory.Source = AV68directorySource;
-         GXt_char1 = "" ;
          new prcgetempresaparm(context ).execute(  AV29EmpresaID,  "MAILSLEEDISCOCANT", out  GXt_char1) ;
          AV69mailsCant = (short)(NumberUtil.Val( GXt_char1, ".")) ;
-         GXt_char1 = "" ;
          new prcgetempresaparm(context ).execute(  AV29EmpresaID,  "MAILSBORRAR", out  GXt_char1) ;
          AV70mailsBorrar = (short)(NumberUtil.Val( GXt_char1, ".")) ;
          if ( StringUtil.StrCmp(AV68directorySource, "") == 0 )
@@ -310,7 +307,6 @@ namespace GeneXus.Programs {
          AV75GXV1 = new GxDirectoryCollection();
          AV47oneDirectory = new GxDirectory(context.GetPhysicalPath());
          AV27UID = "";
-         AV77Pgmname = "";
          P002A3_A295MailMensajeUniqueId = new string[] {""} ;
          P002A3_A1EmpresaId = new long[1] ;
          P002A3_A282MailMensajeId = new long[1] ;
