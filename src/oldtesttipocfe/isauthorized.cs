@@ -47,7 +47,6 @@ namespace GeneXus.Programs {
          this.AV9Authorized = false ;
          initialize();
          executePrivate();
-         aP1_Authorized=this.AV9Authorized;
          return AV9Authorized ;
       }
 
@@ -145,7 +144,6 @@ namespace GeneXus.Programs {
       private string[] P000U2_A465TareaObjeto ;
       private bool[] P000U2_n465TareaObjeto ;
       private short[] P000U2_A471RolId ;
-      private bool aP1_Authorized ;
       private SdtContext AV10Context ;
    }
 
